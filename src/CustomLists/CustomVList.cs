@@ -476,7 +476,7 @@ namespace DG.Controls.CustomLists
 			}
 		}
 
-		private void ClearCachedRows(bool bSetToNull)
+		private protected void ClearCachedRows(bool bSetToNull)
 		{
 			if (CachedRows != null && CachedRows.Count > 0)
 			{

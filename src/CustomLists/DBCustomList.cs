@@ -137,8 +137,8 @@ namespace DG.Controls.CustomLists
         {
             // Sorting is paused while rows are added one at a time and is restored even if reading
             // fails.
-            bool bSortSaved = AllowSorting;
-            AllowSorting = false;
+            bool bSortSaved = EnableSorting;
+            EnableSorting = false;
             try
             {
                 while (rs.HasMoreRecords())
@@ -150,7 +150,7 @@ namespace DG.Controls.CustomLists
             }
             finally
             {
-                this.AllowSorting = bSortSaved;
+                this.EnableSorting = bSortSaved;
             }
         }
 
@@ -277,7 +277,7 @@ namespace DG.Controls.CustomLists
                         // This is called whether or not GetResults succeeded, so rs may still be
                         // null here.
                         Connection.CloseResults(rs);
-                        this.Sort();
+                        this.ReSort();
                     }
                     base.Refresh();
                     if (MaintainSelection)
