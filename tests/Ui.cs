@@ -58,6 +58,13 @@ namespace DG.Controls.Tests
             XDo("key " + strKeys);
         }
 
+        public static Bitmap Snap(Control oControl)
+        {
+            Bitmap bmp = new Bitmap(oControl.Width, oControl.Height);
+            oControl.DrawToBitmap(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
+            return bmp;
+        }
+
         public void Dispose()
         {
             Form.Dispose();

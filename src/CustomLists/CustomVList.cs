@@ -3402,7 +3402,6 @@ namespace DG.Controls.CustomLists
 			}
 
 			iIterations++;
-			ListRow rLastRow = null;
 
 			for (int t = 0; t <= iIterations; t++)
 			{
@@ -3415,8 +3414,8 @@ namespace DG.Controls.CustomLists
 
 				var rows = GetRowsFromCache(new DGCacheVirtualRowsEventArgs(iStartIndex, bFinishGameIndex));
 
-				// After the end of the list the scan starts again at 1, not 0.
-				if (bFinishGameIndex >= this.VirtualListSize - 1) { iStartIndex = 1; }
+				// After the end of the list the scan starts again at row 0.
+				if (bFinishGameIndex >= this.VirtualListSize - 1) { iStartIndex = 0; }
 				else { iStartIndex = bFinishGameIndex + 1; }
 
 				if (rows != null)
@@ -3427,7 +3426,6 @@ namespace DG.Controls.CustomLists
 						{
 							return row;
 						}
-						rLastRow = row;
 					}
 				}
 
@@ -3436,9 +3434,7 @@ namespace DG.Controls.CustomLists
 					return null;
 				}
 			}
-			// When nothing matches and no limit applies, the last row examined is returned and not
-			// null.
-			return rLastRow;
+			return null;
 		}
 
 		public delegate bool FindCriteriaUnOrdered(ListRow it);

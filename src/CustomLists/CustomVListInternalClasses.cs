@@ -337,6 +337,10 @@ namespace DG.Controls.CustomLists
             {
                 base.Insert(i, col);
                 this.OrderedColumns.Insert(i, (ListColumnInternal)col);
+                for (int iDisplay = 0; iDisplay < this.OrderedColumns.Count; iDisplay++)
+                {
+                    this.OrderedColumns[iDisplay].SetCorrectDisplayIndex(iDisplay);
+                }
             }
 
             public ListColumn Insert(int i, String sText, int iWidth, HorizontalAlignment Align)
