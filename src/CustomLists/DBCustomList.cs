@@ -342,7 +342,7 @@ namespace DG.Controls.CustomLists
                 return "";
         }
 
-        string GetSelectedItems()
+        public string GetSelectedItems()
         {
             string sItems;
 
