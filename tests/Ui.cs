@@ -25,7 +25,7 @@ namespace DG.Controls.Tests
             Pump();
         }
 
-        public static void Pump(int iMilliseconds = 150)
+        public static void Pump(int iMilliseconds = 250)
         {
             Stopwatch sw = Stopwatch.StartNew();
             while (sw.ElapsedMilliseconds < iMilliseconds)
