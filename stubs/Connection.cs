@@ -99,7 +99,7 @@ namespace DG.DB
         /// <summary>
         /// Rewrites the T-SQL forms that the controls send into MariaDB's.
         /// </summary>
-        public static string TranslateSQL(string strSQL)
+        private static string TranslateSQL(string strSQL)
         {
             Match oExec = Regex.Match(strSQL, @"^\s*EXEC\s+([\w.]+)\s*(.*?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (oExec.Success)
