@@ -260,6 +260,9 @@ namespace DG.Controls.Tests
                 list.Refresh();
                 Assert.Equal("fig", FirstName(list));
                 Assert.Null(list.GetRowAt(Hosts.RowPoint(list, 1).Y));
+                Assert.NotEqual(Color.White.ToArgb(), Ui.Snap(list).GetPixel(200, 6).ToArgb());
+                ClickHeader(list, 130);
+                Assert.EndsWith("ORDER BY (code) ASC, (name) ASC", list.GetListQuery().TrimEnd());
                 int iCleared = dropApple.Cleared;
                 list.Clear();
                 Assert.Equal(iCleared + 1, dropApple.Cleared);

@@ -85,6 +85,7 @@ namespace DG.Controls.Tests
                 Hosts.ClickRow(list, 2);
                 Assert.Equal(new[] { 2 }, Selected(list));
                 Assert.True(iChanged > 0);
+                AssertEdgeClicksSelectRow(list, 0, 2);
                 Hosts.ClickRow(list, 5, "shift");
                 Assert.Equal(new[] { 2, 3, 4, 5 }, Selected(list));
                 Hosts.ClickRow(list, 8, "ctrl");
@@ -116,14 +117,36 @@ namespace DG.Controls.Tests
                 Assert.True(Selected(list).Single() > iPage);
                 Ui.Key("Prior");
                 Assert.True(Selected(list).Single() < iPage + 5);
+                Ui.Key("Home");
+                Ui.Key("shift+Next");
+                Assert.Equal(Enumerable.Range(0, iPage + 1), Selected(list));
 
                 list.VScrollTo(50);
                 list.SelectFirstVisibleListRow();
                 int iFirst = Hosts.FirstVisibleIndex(list);
                 Assert.Equal(new[] { iFirst }, Selected(list));
+                AssertEdgeClicksSelectRow(list, ((ScrollBar)list.Controls["vsc"]).Value, iFirst + 2);
                 Assert.Equal(Hosts.Name(60), list.GetFieldText(60, 0));
                 Assert.Equal(160, list.GetRowID(60));
                 Assert.Null(list.GetRowAt(-5));
+            }
+        }
+
+        /// <summary>
+        /// Clicks the top and the bottom pixel line of a row as drawn (4 px below the line grid,
+        /// moved up by the scroll value), and checks that the row is selected and drawn selected.
+        /// </summary>
+        private static void AssertEdgeClicksSelectRow(CustomVList list, int iScrollValue, int iIndex)
+        {
+            int iLineHeight = Hosts.LineHeight(list);
+            int yTop = 4 + iLineHeight * (iIndex + 1) - iScrollValue;
+            foreach (int y in new[] { yTop, yTop + iLineHeight - 2 })
+            {
+                Ui.Click(list, 40, y);
+                Assert.Equal(new[] { iIndex }, Selected(list));
+                Bitmap bmp = Ui.Snap(list);
+                Assert.Equal(bmp.GetPixel(300, yTop).ToArgb(), bmp.GetPixel(300, yTop + iLineHeight - 2).ToArgb());
+                Assert.NotEqual(bmp.GetPixel(300, yTop).ToArgb(), bmp.GetPixel(300, yTop + iLineHeight + 2).ToArgb());
             }
         }
 
@@ -281,7 +304,7 @@ namespace DG.Controls.Tests
             Assert.Equal(CustomVList.ColumnDrawingStyles.LINE, list.ColumnDrawingStyle);
             Assert.True(list.EnableHotRowTracking);
 
-            const string strKey = @"SOFTWARE\Digital Gateway Inc\NET\e-automate\ListDialogs";
+            const string strKey = CustomVList.ListDialogsRegKey;
             try
             {
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(strKey))

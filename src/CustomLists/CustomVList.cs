@@ -643,6 +643,11 @@ namespace DG.Controls.CustomLists
 		}
 
 		/// <summary>
+		/// The registry key under the current user that holds the ListView style setting
+		/// </summary>
+		internal const string ListDialogsRegKey = @"SOFTWARE\Digital Gateway Inc\NET\e-automate\ListDialogs";
+
+		/// <summary>
 		/// This function loads the EA ListView style setting
 		/// </summary>
 		private void LoadEAListViewStyleSetting(ConfigurationEventArgs args)
@@ -652,7 +657,7 @@ namespace DG.Controls.CustomLists
 				args = new ConfigurationEventArgs();
 				try
 				{
-					Microsoft.Win32.RegistryKey oRegKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Digital Gateway Inc\NET\e-automate\ListDialogs");
+					Microsoft.Win32.RegistryKey oRegKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(ListDialogsRegKey);
 					if (oRegKey != null)
 					{
 						object oListViewStyleValue = oRegKey.GetValue("ListViewStyle");
@@ -1043,7 +1048,7 @@ namespace DG.Controls.CustomLists
 								}
 								else
 								{
-									_iStartIndex = _iCurrentIndex;
+									_iStartIndex = oNewRow.Index;
 									Rectangle rcInvalidate = Rectangle.Empty;
 									if (SelectedRows.Count == 1)
 									{
@@ -2437,9 +2442,7 @@ namespace DG.Controls.CustomLists
 
 						// This draws empty bands below the last row to fill the display, so that
 						// the row style continues down to the bottom.
-						row = (ListRowInternal)OnRetrieveVirtualRow(new DGRetrieveVirtualRowEventArgs(_iVisibleEndIndex));
-
-						iLastRowIndex = row.Index;
+						iLastRowIndex = _iVisibleStartIndex + iCachedRows - 1;
 
 						while (Y + _iLineHeight < _iDrawableHeight)
 						{
@@ -3217,7 +3220,8 @@ namespace DG.Controls.CustomLists
 		{
 			int iRow = 0;
 			int iOffset = 0;
-			this.GetRowIndexAndOffsetAt(y, ref iRow, ref iOffset);
+			// Rows are drawn 4 px below the line grid (see OnPaint), so y is moved up by as much.
+			this.GetRowIndexAndOffsetAt(y - 4, ref iRow, ref iOffset);
 
 			return iRow;
 		}
