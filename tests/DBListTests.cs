@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Controls.CustomLists;
-using DG.DB;
 using DG.DB.Utils.ControlBL;
 using Xunit;
 
@@ -20,13 +19,6 @@ namespace DG.Controls.Tests
         private static string[] Names(DBCustomList list, int iColumn = 0)
         {
             return list.Rows.Select(r => r.Fields[iColumn].Text).ToArray();
-        }
-
-        private static void Run(string strSQL)
-        {
-            Results rs;
-            Connection.GetResults(strSQL, out rs);
-            Connection.CloseResults(rs);
         }
 
         [Fact]
@@ -100,14 +92,14 @@ namespace DG.Controls.Tests
                 list.Refresh();
                 try
                 {
-                    Run("UPDATE fruits SET name = 'plum' WHERE id = 2");
+                    Db.Run("UPDATE fruits SET name = 'plum' WHERE id = 2");
                     list.RefreshLineItem(1, "id = 2");
                     Assert.Equal(new[] { "pear", "plum", "fig" }, Names(list));
                     Assert.Equal(2, (int)list.Rows[1].Tag);
                 }
                 finally
                 {
-                    Run("UPDATE fruits SET name = 'apple' WHERE id = 2");
+                    Db.Run("UPDATE fruits SET name = 'apple' WHERE id = 2");
                 }
                 list.SetQueryWhere("WHERE code IS NOT NULL", false);
                 list.RefreshLineItem(1, "id = 2");

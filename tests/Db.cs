@@ -32,11 +32,16 @@ namespace DG.Controls.Tests
                     + "PREPARE s FROM @q; EXECUTE s; DEALLOCATE PREPARE s; END",
             })
             {
-                Results rs;
-                Connection.GetResults(strSQL, out rs);
-                Connection.CloseResults(rs);
+                Run(strSQL);
             }
             _bReady = true;
+        }
+
+        public static void Run(string strSQL)
+        {
+            Results rs;
+            Connection.GetResults(strSQL, out rs);
+            Connection.CloseResults(rs);
         }
 
         /// <summary>
