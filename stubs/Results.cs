@@ -143,6 +143,8 @@ namespace DG.DB
 
         object FieldValue(int iColumn);
 
+        string ForceFieldValueStringFormatted(int iColumn, IFormatProvider oProvider);
+
         string ForceFieldValueStringFormatted(int iColumn, DataFormatHint enmHint, IFormatProvider oProvider);
 
         int ColumnCount();
@@ -176,6 +178,11 @@ namespace DG.DB
         public object FieldValue(int iColumn)
         {
             return _rs.FieldValue(iColumn);
+        }
+
+        public string ForceFieldValueStringFormatted(int iColumn, IFormatProvider oProvider)
+        {
+            return _rs.ForceFieldValueStringFormatted(iColumn, oProvider);
         }
 
         public string ForceFieldValueStringFormatted(int iColumn, DataFormatHint enmHint, IFormatProvider oProvider)

@@ -59,6 +59,9 @@ namespace DG.Controls.Tests
                 Assert.Contains("€", list.GetFieldText(2, 3));
                 Assert.Equal(new[] { 2 }, list.SelectedRows.Select(r => (int)r.Tag));
                 Assert.Equal("apple", FirstName(list));
+                ListRow row = new DBCustomVList.VirtualListRowCollection(list)[2];
+                Assert.Equal(1, row.Tag);
+                Assert.Equal(new[] { "pear", "B", "1234.50" }, new[] { row.Fields[0].Text, row.Fields[1].Text, row.Fields[3].Text });
             }
         }
 
@@ -155,6 +158,7 @@ namespace DG.Controls.Tests
                 Assert.Equal(new[] { "fig", "pear" }, Enumerable.Range(0, 2).Select(i => list.GetFieldText(i, 0)));
                 list.SelectRowByID(1);
                 Assert.Equal(1, list.GetSelectedID());
+                Assert.Equal("1234.50", new DBCustomVList.VirtualListRowCollection(list)[1].Fields[3].Text);
             }
         }
 

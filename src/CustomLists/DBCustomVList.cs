@@ -490,7 +490,7 @@ namespace DG.Controls.CustomLists
                 int tag = (int)_rs.FieldValue(0);
                 rv.Tag = tag;
 
-                for (int i = 1; i < Columns.Count; i++)
+                for (int i = 1; i <= Columns.Count; i++)
                 {
                     rv.Fields.Add(_rs.ForceFieldValueStringFormatted(i, ActiveCurrency.FormatProvider)).Tag = tag;
                 }
@@ -502,12 +502,12 @@ namespace DG.Controls.CustomLists
                 _cur.ScrollTo(index);
                 ListRow rv = new ListRowInternal(this);
                 ((ListRowInternal)rv).Index = index;
-                int tag = (int)_rs.FieldValue(0);
+                int tag = (int)_cur.FieldValue(0);
                 rv.Tag = tag;
 
-                for (int i = 1; i < Columns.Count; i++)
+                for (int i = 1; i <= Columns.Count; i++)
                 {
-                    rv.Fields.Add(_rs.ForceFieldValueStringFormatted(i, ActiveCurrency.FormatProvider)).Tag = tag;
+                    rv.Fields.Add(_cur.ForceFieldValueStringFormatted(i, ActiveCurrency.FormatProvider)).Tag = tag;
                 }
 
                 return rv;
