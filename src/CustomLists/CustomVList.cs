@@ -1963,7 +1963,7 @@ namespace DG.Controls.CustomLists
 		{
 			try
 			{
-				Region rgUpdate = new Region(Rectangle.Empty);
+				using Region rgUpdate = new Region(Rectangle.Empty);
 
 				rgUpdate.Union(GetDragColPreviousRegion);
 				_ptMouseMovePrev = e.Location;
@@ -2426,10 +2426,12 @@ namespace DG.Controls.CustomLists
 					{
 						using (Font fontEmptyListMessage = new Font(this.Font.FontFamily, 16, FontStyle.Regular))
 						{
-							StringFormat fmt = (StringFormat)StringFormat.GenericTypographic.Clone();
-							fmt.Alignment = StringAlignment.Center;
-							fmt.LineAlignment = StringAlignment.Center;
-							pe.Graphics.DrawString(_bRefreshingNow ? !String.IsNullOrEmpty(this.RefreshMessage) ? this.RefreshMessage : this.EmptyMessage : this.EmptyMessage, fontEmptyListMessage, SystemBrushes.WindowText, DisplayRectangle, fmt);
+							using (StringFormat fmt = (StringFormat)StringFormat.GenericTypographic.Clone())
+							{
+								fmt.Alignment = StringAlignment.Center;
+								fmt.LineAlignment = StringAlignment.Center;
+								pe.Graphics.DrawString(_bRefreshingNow ? !String.IsNullOrEmpty(this.RefreshMessage) ? this.RefreshMessage : this.EmptyMessage : this.EmptyMessage, fontEmptyListMessage, SystemBrushes.WindowText, DisplayRectangle, fmt);
+							}
 						}
 					}
 
@@ -2562,7 +2564,10 @@ namespace DG.Controls.CustomLists
 					Utils.DrawControlBorder(pe.Graphics, this, ClientRectangle, this.Focused, this.BorderStyle);
 				}
 			}
-			catch (Exception) { }
+			catch (Exception ex)
+			{
+				DGControlErrors.OnError(this, ex);
+			}
 			base.OnPaint(pe);
 		}
 

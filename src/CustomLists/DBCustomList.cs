@@ -274,9 +274,6 @@ namespace DG.Controls.CustomLists
                             SetColumnSortTypes(rs, true);
                             AddItems(rs);
                         }
-                        // This is called whether or not GetResults succeeded, so rs may still be
-                        // null here.
-                        Connection.CloseResults(rs);
                         this.ReSort();
                     }
                     base.Refresh();
@@ -289,6 +286,9 @@ namespace DG.Controls.CustomLists
                 }
                 finally
                 {
+                    // This is called whether or not GetResults succeeded or the rows were read, so
+                    // rs may still be null here.
+                    Connection.CloseResults(rs);
                     EndRefresh();
                 }
                 DateTime dtQueryEnds = System.DateTime.Now;
@@ -315,14 +315,20 @@ namespace DG.Controls.CustomLists
                 }
                 else
                     strWhere = " WHERE " + strWhere;
-                if (Connection.GetResults(strSQL + strWhere, out rs))
+                try
                 {
-                    SetRowDataFromRS(rs, iIndex);
-                    rs.MoveNext();
+                    if (Connection.GetResults(strSQL + strWhere, out rs))
+                    {
+                        SetRowDataFromRS(rs, iIndex);
+                        rs.MoveNext();
+                    }
+                    else
+                        Rows.RemoveAt(iIndex);
                 }
-                else
-                    Rows.RemoveAt(iIndex);
-                Connection.CloseResults(rs);
+                finally
+                {
+                    Connection.CloseResults(rs);
+                }
             }
         }
 

@@ -595,8 +595,9 @@ namespace DG.Controls.CustomLists
                    return lst;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DGControlErrors.OnError(this, ex);
                 return null;
             }
         }
