@@ -444,24 +444,24 @@ namespace DG.Controls.CustomLists
 			// This value puts the row on the last visible line. Example: line height 16, drawable
 			// height 160, index 20 gives 21*16 - 160 + 16 = 192.
 			int iNewVScrollValue = (iIndex + 1) * _iLineHeight - _iDrawableHeight + _iLineHeight;
-			bool ilvInvalidate = false;
+			bool bInvalidate = false;
 
 			// A value out of range is clamped to Minimum or Maximum, because a ScrollBar throws
 			// when Value is outside its range.
 			if (Utils.ControlStateVisible(_vsc))
 				if (iNewVScrollValue >= _vsc.Minimum && iNewVScrollValue <= _vsc.Maximum)
 				{
-					ilvInvalidate = _vsc.Value != iNewVScrollValue;
+					bInvalidate = _vsc.Value != iNewVScrollValue;
 					_vsc.Value = iNewVScrollValue;
 				}
 				else if (iNewVScrollValue > _vsc.Maximum)
 				{
-					ilvInvalidate = _vsc.Value != _vsc.Maximum;
+					bInvalidate = _vsc.Value != _vsc.Maximum;
 					_vsc.Value = _vsc.Maximum;
 				}
 				else
 				{
-					ilvInvalidate = _vsc.Value != _vsc.Minimum;
+					bInvalidate = _vsc.Value != _vsc.Minimum;
 					_vsc.Value = _vsc.Minimum;
 				}
 
@@ -470,7 +470,7 @@ namespace DG.Controls.CustomLists
 			// GetRowForIndex can find the row for iIndex when it is visible.
 			SyncCacheToView(ref iOffsetDummy);
 
-			if (ilvInvalidate)
+			if (bInvalidate)
 			{
 				Invalidate();
 			}
@@ -1880,10 +1880,10 @@ namespace DG.Controls.CustomLists
 									// When the anchor lies outside the range between the last
 									// selected row and the click, the last selected row is already
 									// selected and is skipped.
-									bool bCondition1 = (this.iShiftStartIndex < iFirstSelection && this.iShiftStartIndex < iDestination)
+									bool bAnchorOutsideRange = (this.iShiftStartIndex < iFirstSelection && this.iShiftStartIndex < iDestination)
 											|| (this.iShiftStartIndex > iFirstSelection && this.iShiftStartIndex > iDestination);
 
-									if (bCondition1)
+									if (bAnchorOutsideRange)
 									{
 										iRow += iDirection;
 									}
@@ -2342,7 +2342,7 @@ namespace DG.Controls.CustomLists
 
 					// Filling the cache during paint must not raise selection events or queue more
 					// invalidation, so the previous protection is restored afterwards.
-					bool ilpStateChange = ProtectedStateChange;
+					bool bStateChangeSaved = ProtectedStateChange;
 					try
 					{
 						ProtectedStateChange = true;
@@ -2350,7 +2350,7 @@ namespace DG.Controls.CustomLists
 					}
 					finally
 					{
-						ProtectedStateChange = ilpStateChange;
+						ProtectedStateChange = bStateChangeSaved;
 					}
 					// SyncCacheToView returns the pixel offset inside the top row, and that offset
 					// moves the rows up.
@@ -3414,18 +3414,18 @@ namespace DG.Controls.CustomLists
 
 			for (int t = 0; t <= iIterations; t++)
 			{
-				int bFinishGameIndex = iStartIndex + iDrawSpan;
+				int iFinishIndex = iStartIndex + iDrawSpan;
 
-				if (bFinishGameIndex >= this.VirtualListSize)
+				if (iFinishIndex >= this.VirtualListSize)
 				{
-					bFinishGameIndex -= bFinishGameIndex - (this.VirtualListSize - 1);
+					iFinishIndex -= iFinishIndex - (this.VirtualListSize - 1);
 				}
 
-				var rows = GetRowsFromCache(new DGCacheVirtualRowsEventArgs(iStartIndex, bFinishGameIndex));
+				var rows = GetRowsFromCache(new DGCacheVirtualRowsEventArgs(iStartIndex, iFinishIndex));
 
 				// After the end of the list the scan starts again at row 0.
-				if (bFinishGameIndex >= this.VirtualListSize - 1) { iStartIndex = 0; }
-				else { iStartIndex = bFinishGameIndex + 1; }
+				if (iFinishIndex >= this.VirtualListSize - 1) { iStartIndex = 0; }
+				else { iStartIndex = iFinishIndex + 1; }
 
 				if (rows != null)
 				{

@@ -434,7 +434,7 @@ namespace DG.Controls.CustomLists
             {
                 get
                 {
-                    if ((_oColumns) != null)
+                    if (_oColumns != null)
                         return _oColumns.IndexOf(this);
                     return -1;
                 }
@@ -677,16 +677,16 @@ namespace DG.Controls.CustomLists
                 base.Sort(comparer);
                 // Sorting moves rows, so each key map entry is found through the row's old Index
                 // and set to its new position, and every row's Index is renumbered.
-                Dictionary<Int32, string> _dctKeyMapReindexed = new System.Collections.Generic.Dictionary<Int32, string>();
+                Dictionary<Int32, string> dctKeyMapReindexed = new Dictionary<Int32, string>();
                 foreach (KeyValuePair<string, IndexHolder> map in _dctKeyMap)
                 {
-                    _dctKeyMapReindexed.Add(map.Value.Index, map.Key);
+                    dctKeyMapReindexed.Add(map.Value.Index, map.Key);
                 }
                 for (int i = 0; i < base.Count; i++)
                 {
-                    if (_dctKeyMapReindexed.ContainsKey(base[i].Index))
+                    if (dctKeyMapReindexed.ContainsKey(base[i].Index))
                     {
-                        _dctKeyMap[_dctKeyMapReindexed[base[i].Index]].Index = i;
+                        _dctKeyMap[dctKeyMapReindexed[base[i].Index]].Index = i;
                     }
                     ((ListRowInternal)base[i]).Index = i;
                 }

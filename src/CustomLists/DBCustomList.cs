@@ -221,7 +221,7 @@ namespace DG.Controls.CustomLists
 
         public void Refresh(int iSelectID)
         {
-            bool b = _bMaintainSelection;
+            bool bMaintainSelectionSave = _bMaintainSelection;
             try
             {
                 // Automatic restore is turned off so the requested ID is selected instead of the
@@ -233,7 +233,7 @@ namespace DG.Controls.CustomLists
             }
             finally
             {
-                _bMaintainSelection = b;
+                _bMaintainSelection = bMaintainSelectionSave;
             }
         }
         public override void Refresh()

@@ -1164,15 +1164,15 @@ namespace DG.Controls.CustomLists
                 else
                 {
                     string orderByColumn2 = "";
-                    bool iSortColumn2 = !(_iSortColumnPrev == -1);
-                    string iSortColumn2Direction = "";
+                    bool bHasSortColumn2 = !(_iSortColumnPrev == -1);
+                    string strSortColumn2Direction = "";
                     // Primary and secondary sort columns are different, so we need to check the
                     // corresponding records with the same primary, but then execute a secondary query
-                    if (iSortColumn2)
+                    if (bHasSortColumn2)
 
                     {
                         orderByColumn2 = GetOrderField(GetSortDataIndex(_iSortColumnPrev) + 1, null);
-                        iSortColumn2Direction = _SortDirectionPrev == enmSortDirection.Ascending ? "<" : ">";
+                        strSortColumn2Direction = _SortDirectionPrev == enmSortDirection.Ascending ? "<" : ">";
                     }
 
                     Results SqlResults = null;
@@ -1206,7 +1206,7 @@ namespace DG.Controls.CustomLists
                         orderByColumn1Value = SqlResults.FieldValue(0).ToString();
                         orderByColumn1 = SqlResults.FieldValue(1);
 
-                        if (iSortColumn2)
+                        if (bHasSortColumn2)
                         {
                             orderByColumn2Value = SqlResults.FieldValue(2);
 
@@ -1230,7 +1230,7 @@ namespace DG.Controls.CustomLists
                             orderBy1EqualsExpression = primaryOrderField + "  = [@OrderByColumnValue] AND ";
                         }
 
-                        if (iSortColumn2)
+                        if (bHasSortColumn2)
                         {
                             if (orderByColumn2IsDBNull)
                             {
@@ -1276,7 +1276,7 @@ namespace DG.Controls.CustomLists
 
                         // We need one clause to find all matching primary records where the secondary value comes before this record 
                         // We need two more to find the records either parent or sibiling with a later primary record
-                        if (iSortColumn2)
+                        if (bHasSortColumn2)
                         {
                             if (orderByColumn2IsDBNull)
                             {
@@ -1289,7 +1289,7 @@ namespace DG.Controls.CustomLists
                             else
                             {
                                 _sqCount.Append(" OR (" + orderBy1EqualsExpression + " (" + orderByColumn2
-                                        + " " + iSortColumn2Direction + " [@OrderByColumn2Value]");
+                                        + " " + strSortColumn2Direction + " [@OrderByColumn2Value]");
 
                                 if (_SortDirectionPrev == enmSortDirection.Ascending)
                                 {
@@ -1318,7 +1318,7 @@ namespace DG.Controls.CustomLists
                             AddQueryValue(_sqCount, "@OrderByColumnValue", orderByColumn1);
                         }
 
-                        if (iSortColumn2 && !orderByColumn2IsDBNull)
+                        if (bHasSortColumn2 && !orderByColumn2IsDBNull)
                         {
                             AddQueryValue(_sqCount, "@OrderByColumn2Value", orderByColumn2Value);
                         }
