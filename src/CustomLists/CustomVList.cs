@@ -1313,7 +1313,7 @@ namespace DG.Controls.CustomLists
 
 			// Key codes 65 to 90 are A to Z; adding 32 gives the lower case character.
 			// Combinations with Ctrl or Alt are ignored.
-			if (e.KeyValue >= 65 && e.KeyValue <= 90)
+			if (e.KeyValue >= (int)Keys.A && e.KeyValue <= (int)Keys.Z)
 			{
 				if (!e.Control && !e.Alt)
 				{
@@ -1327,11 +1327,11 @@ namespace DG.Controls.CustomLists
 					}
 				}
 			}
-			else if (e.KeyValue >= 48 && e.KeyValue <= 57)
+			else if (e.KeyValue >= (int)Keys.D0 && e.KeyValue <= (int)Keys.D9)
 			{
 				c = (char)e.KeyValue;
 			}
-			else if (e.KeyValue >= 96 && e.KeyValue <= 105)
+			else if (e.KeyValue >= (int)Keys.NumPad0 && e.KeyValue <= (int)Keys.NumPad9)
 			{
 				// The numeric keypad codes 96 to 105 lie 48 above the top-row digit codes, so
 				// subtracting 48 gives the characters '0' to '9'.
@@ -3328,7 +3328,7 @@ namespace DG.Controls.CustomLists
 
 							do
 							{
-								rc = (ListRow)lst[iIndex];
+								rc = lst[iIndex];
 								iIndex += iStep;
 								iCompareResult = matches(rc);
 								if (iCompareResult == 0) { return rc; }

@@ -1111,7 +1111,6 @@ namespace DG.Controls.CustomLists
                 string primaryOrderField = GetOrderField(GetSortDataIndex(_iSortColumn) + 1, null); //Primary is based on Sort Column and Sort Direction, otherwise just use index 0
                 string secondaryOrderField = GetOrderField(1, null);                
                 string baseFromString = _strQuery.Substring(_prs.oQuery.fromPart.StartIndex, _prs.oQuery.fromPart.EndIndex - _prs.oQuery.fromPart.StartIndex);
-                string joinString = "";
                 // Ascending order counts rows whose value is less than the target's, descending
                 // order counts rows whose value is greater.
                 string primaryJoinCondition = _SortDirection == enmSortDirection.Ascending ? "<" : ">";
@@ -1356,7 +1355,7 @@ namespace DG.Controls.CustomLists
             }
 
             //Now lets see if we can find this in the virtual list & select it.
-            newSelectedRow = this.FindRow((CustomVList.FindCriteriaUnOrdered)((ListRow cmp) => { return (int)cmp.Tag == iID; }),
+            newSelectedRow = this.FindRow((ListRow cmp) => { return (int)cmp.Tag == iID; },
                 (_bIsProcType || VirtualListSize <= 1500) ? -1 : 3);
 
             if (newSelectedRow != null)
